@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace DemoAviCreator
+{
+    public partial class App : Application
+    {
+    }
+}
