@@ -108,17 +108,17 @@ namespace DemoAviCreator
             var seconds = 10;
             var totalFrames = fps * seconds; // 240
             // Frame times in seconds: 0, 1/24, ..., 239/24 (about 9.96).
-            var KeyFrames = Enumerable.Range(0, totalFrames).Select(t => (double)t / fps);
+            var frameTimes = Enumerable.Range(0, totalFrames).Select(t => (double)t / fps);
 
             string folder = System.IO.Path.GetDirectoryName(System.Environment.GetCommandLineArgs()[0]) + @"\";
             var aviManager = new AviManager(filepath, false);
             VideoStream aviStream = null;
             string tmpStr = folder + @"canvas_frame.png";
 
-            foreach (var keyframe in KeyFrames) {
+            foreach (var frameTime in frameTimes) {
                 // Seeking to each frame's exact time keeps the video independent of render speed;
                 // at t = 3 s the square is on its way back (2 s each way).
-                _clock.Controller.SeekAlignedToLastTick(TimeSpan.FromSeconds(keyframe), TimeSeekOrigin.BeginTime);
+                _clock.Controller.SeekAlignedToLastTick(TimeSpan.FromSeconds(frameTime), TimeSeekOrigin.BeginTime);
                 // Applies the new Left value before the canvas is rendered.
                 canvas1.UpdateLayout();
                 CUtil.SaveCanvas(canvas1, dpi, tmpStr);
