@@ -39,10 +39,10 @@ namespace DemoAviCreator
             rect1.Fill = Brushes.Orange;
             canvas1.Children.Add(rect1);
 
-            var a1 = new DoubleAnimation(20d, 370d, new Duration(TimeSpan.FromSeconds(2d)));
-            a1.AutoReverse = true;
-            a1.RepeatBehavior = RepeatBehavior.Forever;
-            _clock = a1.CreateClock();
+            var animation = new DoubleAnimation(20d, 370d, new Duration(TimeSpan.FromSeconds(2d)));
+            animation.AutoReverse = true;
+            animation.RepeatBehavior = RepeatBehavior.Forever;
+            _clock = animation.CreateClock();
             rect1.ApplyAnimationClock(Canvas.LeftProperty, _clock);
             // Stopped at once so the square rests at Left 20 until Play; recording seeks this
             // clock rather than running it.
