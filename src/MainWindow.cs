@@ -63,8 +63,7 @@ namespace DemoAviCreator
                 btnPlay.IsEnabled = true;
                 btnCreate.IsEnabled = true;
                 this.Cursor = System.Windows.Input.Cursors.Arrow;
-                string msg = "OK";
-                MessageBox.Show(msg, "Demo", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                MessageBox.Show("OK", "Demo", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
             }
         }
 
