@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace AviFile
@@ -21,7 +22,6 @@ namespace AviFile
         // Each frame's chunk offset from the 'movi' tag and its size, for the idx1 index.
         private readonly List<int> offsets = new List<int>();
         private readonly List<int> sizes = new List<int>();
-        private int largest;
 
         internal VideoStream(BinaryWriter writer, double frameRate, Bitmap firstFrame)
         {
@@ -41,7 +41,6 @@ namespace AviFile
                 frame.Save(jpeg, ImageFormat.Jpeg);
                 offsets.Add((int)writer.BaseStream.Position - MoviTag);
                 sizes.Add((int)jpeg.Length);
-                largest = Math.Max(largest, (int)jpeg.Length);
                 Put("00dc", (int)jpeg.Length);
                 writer.Write(jpeg.ToArray());
                 // Chunks start on even offsets.
@@ -56,6 +55,7 @@ namespace AviFile
         internal void Finish()
         {
             int moviEnd = (int)writer.BaseStream.Position;
+            int largest = sizes.Max();
             Put("idx1", 16 * sizes.Count);
             for (int i = 0; i < sizes.Count; i++)
             {
